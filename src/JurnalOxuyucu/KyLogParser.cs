@@ -41,7 +41,10 @@ namespace ObleRio.JurnalOxuyucu
         static Dict LoadDict(string dir)
         {
             var d = new Dict();
-            string txt = File.ReadAllText(Path.Combine(dir, "1Cv8.lgf"), Encoding.UTF8);
+            string txt;
+            // Server lüğəti də yazmaq üçün açıq saxlaya bilər, .lgp faylları kimi ReadWrite paylaşımı ilə açılır.
+            using (var fs = new FileStream(Path.Combine(dir, "1Cv8.lgf"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var sr = new StreamReader(fs, Encoding.UTF8)) txt = sr.ReadToEnd();
             int i = txt.IndexOf('{');
             if (i < 0) return d;
             // The text from the first brace on is wrapped in another pair of braces so that the
