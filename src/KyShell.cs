@@ -16,7 +16,7 @@ namespace ObleRio
         protected readonly FlowLayoutPanel HeaderButtons;
         readonly Label _status;
         readonly string _title, _subtitle, _aboutText;
-        protected System.Windows.Forms.Form ShotTarget;
+        protected Form ShotTarget;
         protected virtual void PrepareShot() { }
         protected virtual System.Threading.Tasks.Task PrepareShotAsync() { PrepareShot(); return System.Threading.Tasks.Task.CompletedTask; }
         protected void ShowCentered(Form f)
@@ -129,7 +129,7 @@ namespace ObleRio
                     // swallowed and the shot is taken anyway.
                     try { await PrepareShotAsync(); } catch { }
                     await System.Threading.Tasks.Task.Delay(1500);
-                    var target = ShotTarget ?? (Form)this;
+                    var target = ShotTarget ?? this;
                     // With --kyabout the about dialog is shown modeless so the handler can go on,
                     // and it becomes the capture target.
                     if (about) { var a = new KyAbout(_title, _subtitle, _aboutText); a.StartPosition = FormStartPosition.CenterParent; a.Show(this); target = a; await System.Threading.Tasks.Task.Delay(800); }
