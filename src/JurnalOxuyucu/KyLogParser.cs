@@ -80,7 +80,7 @@ namespace ObleRio.JurnalOxuyucu
         /// failing.
         /// </summary>
         static long Num(object o) { long x; long.TryParse(o?.ToString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out x); return x; }
-        static string Str(object o) => o is EpfBaxici.V8Str ? ((EpfBaxici.V8Str)o).Value : (o?.ToString() ?? "");
+        static string Str(object o) => o is EpfBaxici.V8Str s ? s.Value : (o?.ToString() ?? "");
         /// <summary>Jurnalı yüklə. <paramref name="to"/> verilərsə, adındakı vaxt ondan sonra olan .lgp faylları oxunmur.</summary>
         public static List<LogRec> Load(string dir, DateTime? from, DateTime? to, Action<string> progress)
         {
