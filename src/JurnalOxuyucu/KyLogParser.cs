@@ -41,10 +41,8 @@ namespace ObleRio.JurnalOxuyucu
         static Dict LoadDict(string dir)
         {
             var d = new Dict();
-            string txt;
-            // Server lüğəti də yazmaq üçün açıq saxlaya bilər, .lgp faylları kimi ReadWrite paylaşımı ilə açılır.
-            using (var fs = new FileStream(Path.Combine(dir, "1Cv8.lgf"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            using (var sr = new StreamReader(fs, Encoding.UTF8)) txt = sr.ReadToEnd();
+            // Server lüğəti də yazmaq üçün açıq saxlaya bilər, .lgp faylları kimi oxunur.
+            string txt = ReadShared(Path.Combine(dir, "1Cv8.lgf"));
             int i = txt.IndexOf('{');
             if (i < 0) return d;
             // The text from the first brace on is wrapped in another pair of braces so that the
@@ -103,10 +101,7 @@ namespace ObleRio.JurnalOxuyucu
                 // Files whose names do not parse are still read.
                 if (to != null && DateTime.TryParseExact(Path.GetFileNameWithoutExtension(fp), "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out ft) && ft > to.Value) continue;
                 if (progress != null) progress("Oxunur: " + Path.GetFileName(fp) + " (" + fi + "/" + files.Count + ")");
-                string txt;
-                // ReadWrite sharing lets a log that is still being written be opened.
-                using (var fs = new FileStream(fp, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                using (var sr = new StreamReader(fs, Encoding.UTF8)) txt = sr.ReadToEnd();
+                string txt = ReadShared(fp);
                 // Record data starts at the first line that begins with a brace; files without one
                 // are skipped.
                 int k = txt.IndexOf("\n{", StringComparison.Ordinal);
@@ -147,6 +142,13 @@ namespace ObleRio.JurnalOxuyucu
                 }
             }
             return res;
+        }
+
+        // ReadWrite sharing lets a log that is still being written be opened.
+        static string ReadShared(string path)
+        {
+            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var sr = new StreamReader(fs, Encoding.UTF8)) return sr.ReadToEnd();
         }
 
         static string Get(Dictionary<long, string> dict, object id) { string v; return dict.TryGetValue(Num(id), out v) ? v : ""; }
